@@ -155,7 +155,6 @@ namespace WpfApplication1
 
                     if (DestroyLocations.Count != 0)
                     {
-                        DestroyLocations.Add(newTile);
                         DestroyBlocks();
                     }
                     else
@@ -172,7 +171,7 @@ namespace WpfApplication1
         }
         void DestroyBlocks()
         {
-            foreach (Vector2 tile in DestroyLocations)
+            foreach (Vector2 tile in DestroyLocations.OrderBy(t => t.y))
             {
                 for (int i = 0; i < tile.y; i++)
                 {
@@ -181,6 +180,7 @@ namespace WpfApplication1
                         byte.Parse(tiles[tile.x, tile.y - i - 1].Fill.ToString().Substring(5, 2), NumberStyles.HexNumber),//G
                         byte.Parse(tiles[tile.x, tile.y - i - 1].Fill.ToString().Substring(7, 2), NumberStyles.HexNumber)));//B 
                 }
+                resetTile(new Vector2(tile.x, 0));
             }
             DestroyLocations.Clear();
         }
@@ -309,7 +309,7 @@ namespace WpfApplication1
             score = 0;
             LoadData();
         }
-        private class Vector2
+        private struct Vector2
         {
             public Vector2(int _x, int _y)
             {
