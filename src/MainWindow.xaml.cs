@@ -58,6 +58,8 @@ namespace WpfApplication1
         void LoadData()
         {
             gameGrid.Children.Clear();
+            selected = null;
+            lastFills = new int[8];
             string text = Encoding.GetEncoding(1252).GetString(file.ToArray());//0 top-left corner
             int match = -1;
             for (int x = 0; x < 8; x++)
@@ -127,7 +129,9 @@ namespace WpfApplication1
         }
         void Block_MouseRightButtonDown(object sender, MouseButtonEventArgs e)
         {
-
+            if (selected == null) return;
+            (selected.Parent as Border).BorderBrush = gameGrid.Background;
+            selected = null;
         }
         private void Block_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
