@@ -62,16 +62,16 @@ namespace WpfApplication1
             lastFills = new int[8];
             string text = Encoding.GetEncoding(1252).GetString(file.ToArray());//0 top-left corner
             int match = -1;
-            for (int x = 0; x < 8; x++)
+            for (int y = 0; y < 8; y++)
             {
-                for (int y = 0; y < 8; y++)//lengte
+                for (int x = 0; x < 8; x++)//lengte
                 {
-                    if (int.TryParse(text[x * 10 + y].ToString(), out match))
+                    if (int.TryParse(text[y * 10 + x].ToString(), out match))
                     {
                         Border border = new Border();
                         border.BorderThickness = new Thickness(2);
-                        border.SetValue(Grid.RowProperty, x);
-                        border.SetValue(Grid.ColumnProperty, y);
+                        border.SetValue(Grid.RowProperty, y);
+                        border.SetValue(Grid.ColumnProperty, x);
                         border.BorderBrush = gameGrid.Background;
 
                         Ellipse ellipse = new Ellipse();
@@ -104,7 +104,7 @@ namespace WpfApplication1
                         }
                         border.Child = ellipse;
                         gameGrid.Children.Add(border);
-                        tiles[y, x] = ellipse;
+                        tiles[x, y] = ellipse;
                     }
                 }
             }
