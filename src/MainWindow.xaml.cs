@@ -194,9 +194,9 @@ namespace WpfApplication1
             tile.x += dir.x;
             tile.y += dir.y;
             Brush tile2 = tiles[tile.x, tile.y].Fill;     
-            Brush copty = tile1;
+            Brush copy = tile1;
             tile1 = tile2;
-            tile2 = copty;
+            tile2 = copy;
         }
         void resetTile(Vector2 tile)
         {
