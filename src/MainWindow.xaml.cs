@@ -200,8 +200,7 @@ namespace WpfApplication1
         }
         void resetTile(Vector2 tile)
         {
-            Ellipse ellipse = tiles[tile.x, tile.y];
-            ellipse.Fill = GetNextBlock(tile.x);
+            tiles[tile.x, tile.y].Fill = GetNextBlock(tile.x);
         }
         Brush GetNextBlock(int column)
         {
